@@ -1,0 +1,21 @@
+using UnityEngine;
+
+internal class ApplicationHelpers {
+
+	/// <summary>
+	/// Looks the property up by reflection so the same code builds against Unity versions exposing
+	/// either identifier or bundleIdentifier; returns an empty string when neither exists.
+	/// </summary>
+	public static string GetBundleID(){
+		if(typeof(Application).GetProperty("identifier") != null){
+			string identifier = typeof(Application).GetProperty("identifier").GetValue(null, null) as string;  
+			return identifier;
+		} else if (typeof(Application).GetProperty("bundleIdentifier") != null){
+			string bundleIdentifier = typeof(Application).GetProperty("bundleIdentifier").GetValue(null, null) as string;
+			return bundleIdentifier;
+		} else {
+			return "";
+		}
+	}
+
+}
