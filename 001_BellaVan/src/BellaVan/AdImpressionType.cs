@@ -1,0 +1,8 @@
+namespace BellaVan {
+    public enum AdImpressionType {
+        Direct,
+        BellavanAdNetwork,
+        Passback,
+        Unsupported
+    }
+}

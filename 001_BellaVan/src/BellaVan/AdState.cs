@@ -1,0 +1,10 @@
+namespace BellaVan {
+    public enum AdState {
+        Idle,
+        Loading,
+        Ready,
+        Showing,
+        Completed,
+        Failed
+    }
+}

@@ -1,0 +1,6 @@
+namespace BellaVan {
+    public enum RenderingType {
+        Video2D,
+        Video360
+    }
+}
