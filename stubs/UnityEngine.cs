@@ -81,9 +81,13 @@ namespace UnityEngine {
     public class Object {
         public string name;
 
-        /// <summary>Takes the object out of the loop at the end of the frame; its coroutines stop.</summary>
+        /// <summary>Sends OnDestroy, then takes the object out of the loop at the end of the frame; its coroutines stop.</summary>
         public static void Destroy(Object obj) {
-            ((GameObject)obj).destroyed = true;
+            var gameObject = (GameObject)obj;
+            foreach (var c in gameObject.components.ToList()) {
+                EngineLoop.Send(c, "OnDestroy");
+            }
+            gameObject.destroyed = true;
         }
     }
 

@@ -71,6 +71,12 @@ namespace BellaVan {
             endCardView.SetActive(false);
         }
 
+        void OnDestroy() {
+            GameObject.Destroy(flatScreen);
+            GameObject.Destroy(sphere);
+            GameObject.Destroy(endCardView);
+        }
+
         void Update() {
             if (movieTextureEngine.GetCurrentState() == IMovieTextureEngineState.PLAYING) {
                 if (OnVideoPositionUpdated != null) {
