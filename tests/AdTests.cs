@@ -35,6 +35,11 @@ public class AdTests {
             Service.Until(() => Service.Requests(request, from).Any());
             Assert.Single(Service.Requests(request, from));
         }
+
+        ended = false;
+        player.LoadAndPlay(2, 2);
+        Service.Until(() => ended);
+        Assert.Equal(2, Service.Requests("GET /media/c2_480.mp4", from).Length);
     }
 
     [Fact]
@@ -54,32 +59,42 @@ public class AdTests {
         Assert.Matches("ifa=[0-9a-f-]{36}&bundleId=com.example.test ", requests[0]);
     }
 
-    [Fact]
-    public void ABackupAdPlaysTheBackupContent() {
+    [Theory]
+    [InlineData(4)]
+    [InlineData(6)] // its VAST URL answers with an empty document
+    public void ABackupAdPlaysTheBackupContent(int adSpaceId) {
         int from = Service.Begin();
-        var ad = LoadAd(4, new List<AdState>());
+        var ad = LoadAd(adSpaceId, new List<AdState>());
         Service.Until(() => ad.IsCompleted());
         Assert.Single(Service.Requests("GET /content/3", from));
         Assert.Single(Service.Requests("GET /media/c3_720.mp4", from));
     }
 
     [Fact]
-    public void AnUnknownAdSpaceEndsInFailedAndUnloaded() {
-        Service.Begin();
+    public void AnUnknownAdSpaceEndsInFailedAndUnloadedAndThePlayerPlaysTheContentWithoutIt() {
+        int from = Service.Begin();
         var states = new List<AdState>();
         var ad = LoadAd(99, states);
-        bool unloaded = false;
-        ad.OnUnloaded += () => unloaded = true;
-        Service.Until(() => unloaded);
+        int unloaded = 0;
+        ad.OnUnloaded += () => unloaded++;
+        Service.Until(() => unloaded > 0);
         Assert.Equal(new[] { AdState.Loading, AdState.Failed }, states);
+        Assert.Equal(1, unloaded);
+
+        var player = new VRPlayer();
+        bool ended = false;
+        player.OnVideoEnd += () => ended = true;
+        player.LoadAndPlay(2, 99);
+        Service.Until(() => ended);
+        Assert.Single(Service.Requests("GET /media/c2_480.mp4", from));
     }
 
     [Fact]
     public void ASkippableAdSkipsOnAPressAfterItsSkipTimeAndItsEndCardOpensItsAction() {
         int from = Service.Begin();
         var ad = LoadAd(5, new List<AdState>());
-        bool unloaded = false;
-        ad.OnUnloaded += () => unloaded = true;
+        int unloaded = 0;
+        ad.OnUnloaded += () => unloaded++;
         Service.Until(() => ad.IsShowing());
         var controller = (BellaVanVRPlayerController)typeof(VRAd).GetField("bellavanVRPlayerController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ad);
         float position = 0;
@@ -91,7 +106,7 @@ public class AdTests {
         Service.Until(() => position >= 1000);
         Service.Press(KeyCode.Mouse0);
         Assert.True(ad.IsCompleted());
-        Assert.False(unloaded);
+        Assert.Equal(0, unloaded);
 
         var output = new StringWriter();
         var console = Console.Out;
@@ -102,7 +117,7 @@ public class AdTests {
             Console.SetOut(console);
         }
         Assert.Contains("OpenURL: https://www.example.com/offer", output.ToString());
-        Assert.True(unloaded);
+        Assert.Equal(1, unloaded);
         Service.Until(() => Service.Requests("event=midpoint", from).Any());
         Assert.Empty(Service.Requests("event=complete", from));
     }

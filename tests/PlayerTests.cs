@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using BellaVan;
 using UnityEngine;
 using Xunit;
@@ -28,14 +30,28 @@ public class PlayerTests {
     }
 
     [Fact]
-    public void AnUnknownContentEndsInUnloaded() {
-        Service.Begin();
+    public void AnUnknownContentOrABackBeforeTheContentResolvesEndsInUnloadedWithNothingPlayed() {
+        int from = Service.Begin();
         var player = new VRPlayer();
-        bool unloaded = false;
-        player.OnUnloaded += () => unloaded = true;
+        var events = new List<string>();
+        player.OnVideoReady += () => events.Add("ready");
+        player.OnUnloaded += () => events.Add("unloaded");
 
         player.LoadAndPlay(99);
-        Service.Until(() => unloaded);
+        Service.Until(() => events.Contains("unloaded"));
+        Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+
+        Input.SetKey(KeyCode.Escape, true);
+        player.LoadAndPlay(1);
+        EngineLoop.Step();
+        Input.SetKey(KeyCode.Escape, false);
+        Service.Until(() => Service.Requests("GET /content/1", from).Any());
+        for (int i = 0; i < 100; i++) {
+            EngineLoop.Step();
+            Thread.Sleep(2);
+        }
+        Assert.Equal(new[] { "unloaded", "unloaded" }, events);
+        Assert.Empty(Service.Requests("GET /media/", from));
         Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
     }
 }

@@ -158,11 +158,18 @@ namespace BellaVan {
         }
 
         /// <summary>
-        /// Also reached from the error and player-unloaded paths, and it raises OnUnloaded itself,
-        /// so those paths raise it a second time.
+        /// Also reached from the error and player-unloaded paths, which leave raising OnUnloaded to
+        /// it. The loaders are let go, so a request still pending changes nothing once it answers.
         /// </summary>
         public void Unload() {
             restoreStates();
+
+            if (bellavanAdNetworkInternal != null) {
+                bellavanAdNetworkInternal.OnLoaded -= OnBellavanAdNetworkInternalOnAdLoaded;
+                bellavanAdNetworkInternal.OnError -= OnBellaVanVRPlayerError;
+                bellavanVRPlayerInternal.OnLoaded -= OnBellaVanVRPlayerLoaded;
+                bellavanVRPlayerInternal.OnError -= OnBellaVanVRPlayerError;
+            }
 
             if (bellavanVRPlayerController != null) {
                 bellavanVRPlayerController.ReleaseCameraTexture();
@@ -359,20 +366,12 @@ namespace BellaVan {
 
         private void OnBellaVanVRPlayerPlayerUnloaded() {
             Unload();
-
-            if(OnUnloaded != null) {
-                OnUnloaded();
-            }
         }
 
         private void OnBellaVanVRPlayerError (int errorCode, string errorMessage) {
             ChangeAdStatus(AdState.Failed);
 
             Unload();
-
-            if (OnUnloaded != null) {
-                OnUnloaded();
-            }
         }
 
         public bool IsLoading () {

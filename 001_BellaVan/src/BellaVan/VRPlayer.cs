@@ -57,6 +57,7 @@ namespace BellaVan {
 
             contentIdToPlay = contentId;
             cardboardModeToPlay = cardboardEnabled;
+            isloadvideo = false;
 
             bellavanVRPlayerInternal = new VRPlayerInternal();
             bellavanVRPlayerInternal.OnLoaded += OnBellaVanVRPlayerLoaded;
@@ -120,19 +121,21 @@ namespace BellaVan {
 
         /// <summary>
         /// Shows the ad as soon as it is ready, and loads the content only on its first Completed
-        /// state.
+        /// or Failed state; a failed ad leaves the cardboard mode as it was asked for.
         /// </summary>
         private void OnAdStatusChanged() {
             if(vrAd.IsReady() == true) {
                 vrAd.Show(cardboardModeToPlay);
             }
 
-            if (vrAd.IsCompleted() == true) {
-                // isloadvideo is never reset, so a later ad completion on this instance does not
-                // load the content again.
+            if (vrAd.IsCompleted() == true || vrAd.IsFailed() == true) {
+                // isloadvideo is reset by each LoadAndPlay, so within one run a later ad state
+                // does not load the content again.
                 if(isloadvideo == false) {
                     isloadvideo = true;
-                    cardboardModeToPlay = vrAd.CardboardEnabled;
+                    if (vrAd.IsCompleted() == true) {
+                        cardboardModeToPlay = vrAd.CardboardEnabled;
+                    }
                     bellavanVRPlayerInternal.Load(contentIdToPlay);
                 }
             }
@@ -146,6 +149,12 @@ namespace BellaVan {
             }
 
             restoreStates();
+
+            // A content URL that answers after the unload must not bring the player back.
+            if (bellavanVRPlayerInternal != null) {
+                bellavanVRPlayerInternal.OnLoaded -= OnBellaVanVRPlayerLoaded;
+                bellavanVRPlayerInternal.OnError -= OnBellaVanVRPlayerError;
+            }
 
             if (bellavanVRPlayerController != null) {
                 bellavanVRPlayerController.ReleaseCameraTexture();

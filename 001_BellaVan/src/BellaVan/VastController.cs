@@ -169,7 +169,15 @@ namespace BellaVan {
 			// A null resolver stops the parser from fetching external entities or DTDs named in
 			// the downloaded XML.
 			xmlDoc.XmlResolver = null;
-			xmlDoc.LoadXml(vastResponeStr);
+			// A body that is no XML document ends the resolution as a failed request does.
+			try {
+				xmlDoc.LoadXml(vastResponeStr);
+			} catch (XmlException) {
+				if (onSuccess != null) {
+					onSuccess(null);
+				}
+				yield break;
+			}
 			
 			string adResponseUri = null;
 			// Follows wrapper responses until a document without VASTAdTagURI arrives; a chain
@@ -194,7 +202,14 @@ namespace BellaVan {
 					string responseUriStr = request.text;
 					// Replaces the document in place, so only the final inline response is parsed
 					// for media and tracking; tracking in wrapper documents is dropped.
-					xmlDoc.LoadXml(responseUriStr);
+					try {
+						xmlDoc.LoadXml(responseUriStr);
+					} catch (XmlException) {
+						if (onSuccess != null) {
+							onSuccess(null);
+						}
+						yield break;
+					}
 				}
 			} while (adResponseUri != null);
 			
@@ -356,9 +371,10 @@ namespace BellaVan {
 				int mediaVideoWidth = int.Parse(mediaFileNode.Attributes["width"].Value);
 				
 				
-				// Picks the widest file that is still narrower than the screen; with a 1920 screen
-				// and widths 640, 1280 and 2560, 1280 wins.
-				if ( mediaVideoWidth > selectedVideoWidth && mediaVideoWidth < screenResolution) {
+				// Picks the widest file that is still narrower than the screen, whatever the order;
+				// with a 1920 screen and widths 2560, 640 and 1280, 1280 wins. The first file is
+				// kept only while none fits.
+				if ( (mediaVideoWidth > selectedVideoWidth || selectedVideoWidth >= screenResolution) && mediaVideoWidth < screenResolution) {
 					videoUrl = mediaFileNode.InnerText;
 					
 					selectedVideoWidth = mediaVideoWidth;
