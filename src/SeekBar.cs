@@ -7,7 +7,7 @@ using UnityEngine;
 public class SeekBar : MonoBehaviour
 {
     public delegate void DragAction(float percent);
-    public delegate void SeekAction(float percet);
+    public delegate void SeekAction(float percent);
 
     public event DragAction OnDragged;
     public event SeekAction OnSeeked;

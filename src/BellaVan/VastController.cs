@@ -162,8 +162,8 @@ namespace BellaVan {
 				yield break;
 			}
 			
-			string vastResponeStr = request.text;
-			Logger.DebugLog("VRAd", "VastController->vastResponeStr: " + vastResponeStr);
+			string vastResponseStr = request.text;
+			Logger.DebugLog("VRAd", "VastController->vastResponseStr: " + vastResponseStr);
 			
 			var xmlDoc = new XmlDocument();
 			// A null resolver stops the parser from fetching external entities or DTDs named in
@@ -171,7 +171,7 @@ namespace BellaVan {
 			xmlDoc.XmlResolver = null;
 			// A body that is no XML document ends the resolution as a failed request does.
 			try {
-				xmlDoc.LoadXml(vastResponeStr);
+				xmlDoc.LoadXml(vastResponseStr);
 			} catch (XmlException) {
 				if (onSuccess != null) {
 					onSuccess(null);
@@ -254,37 +254,37 @@ namespace BellaVan {
 
 		public void RequestErrorTrack() 
 		{
-			RequestTrackfromUrlList ( errorTrackingUrlList );
+			RequestTrackFromUrlList ( errorTrackingUrlList );
 		}
 
 		public void RequestImpressionTrack () 
 		{
-			RequestTrackfromUrlList ( impressionTrackingUrlList );
+			RequestTrackFromUrlList ( impressionTrackingUrlList );
 		}
 		
 		public void RequestFirstQuartileTrack () 
 		{
-			RequestTrackfromUrlList ( firstQuartileTrackingUrlList );
+			RequestTrackFromUrlList ( firstQuartileTrackingUrlList );
 		}
 
 		public void RequestMidpointTrack () 
 		{
-			RequestTrackfromUrlList ( midpointTrackingUrlList );
+			RequestTrackFromUrlList ( midpointTrackingUrlList );
 		}
 
 		public void RequestThirdQuartileTrack () 
 		{
-			RequestTrackfromUrlList ( thirdQuartileTrackingUrlList );
+			RequestTrackFromUrlList ( thirdQuartileTrackingUrlList );
 		}
 
 		public void RequestCompleteTrack () 
 		{
-			RequestTrackfromUrlList ( completeTrackingUrlList );
+			RequestTrackFromUrlList ( completeTrackingUrlList );
 		}
 		#endregion
 		
 		#region Helpers
-		private void RequestTrackfromUrlList(string[] urlList) 
+		private void RequestTrackFromUrlList(string[] urlList) 
 		{
 			// The controller is not a MonoBehaviour, so a temporary GameObject hosts the coroutine
 			// and is destroyed when it finishes.
@@ -332,16 +332,16 @@ namespace BellaVan {
 		/// no match.
 		/// </summary>
 		private static string[] GetTrackingUrlListFromXPathXMLDoc(XmlDocument xmlDoc, string xpath) {
-			XmlNodeList xmlImpressionNodeList = xmlDoc.SelectNodes(xpath);
-			string[] strImpressionArr = new string[xmlImpressionNodeList.Count];
+			XmlNodeList trackingNodeList = xmlDoc.SelectNodes(xpath);
+			string[] trackingUrlArr = new string[trackingNodeList.Count];
 
 			int index = 0;
-			foreach (XmlNode tagNode in xmlImpressionNodeList) {
-				strImpressionArr[index] = tagNode.InnerText;
+			foreach (XmlNode tagNode in trackingNodeList) {
+				trackingUrlArr[index] = tagNode.InnerText;
 				index++;
 			}
 			
-			return strImpressionArr;
+			return trackingUrlArr;
 		}
 		
 		private static string GetVideoUrlFromXMLDoc(XmlDocument xmlDoc) 
