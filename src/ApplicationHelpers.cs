@@ -8,11 +8,9 @@ internal class ApplicationHelpers {
 	/// </summary>
 	public static string GetBundleID(){
 		if(typeof(Application).GetProperty("identifier") != null){
-			string identifier = typeof(Application).GetProperty("identifier").GetValue(null, null) as string;  
-			return identifier;
+			return typeof(Application).GetProperty("identifier").GetValue(null, null) as string;
 		} else if (typeof(Application).GetProperty("bundleIdentifier") != null){
-			string bundleIdentifier = typeof(Application).GetProperty("bundleIdentifier").GetValue(null, null) as string;
-			return bundleIdentifier;
+			return typeof(Application).GetProperty("bundleIdentifier").GetValue(null, null) as string;
 		} else {
 			return "";
 		}

@@ -375,33 +375,23 @@ namespace BellaVan {
         }
 
         public bool IsLoading () {
-            bool result = (adState == AdState.Loading);
-
-            return result;
+            return adState == AdState.Loading;
         }
 
         public bool IsReady () {
-            bool result = (adState == AdState.Ready);
-
-            return result;
+            return adState == AdState.Ready;
         }
 
         public bool IsShowing () {
-            bool result = (adState == AdState.Showing);
-
-            return result;
+            return adState == AdState.Showing;
         }
 
         public bool IsCompleted () {
-            bool result = (adState == AdState.Completed);
-
-            return result;
+            return adState == AdState.Completed;
         }
 
         public bool IsFailed () {
-            bool result = (adState == AdState.Failed);
-
-            return result;
+            return adState == AdState.Failed;
         }
     }
 }

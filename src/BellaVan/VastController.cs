@@ -312,7 +312,7 @@ namespace BellaVan {
 					
 					// Each request is sent without being awaited, so responses and HTTP errors are
 					// not observed.
-					var request = new WWW(url);
+					new WWW(url);
 					
 					requestTrackCounter++;
 				} catch (System.Net.WebException wex) 
@@ -346,9 +346,7 @@ namespace BellaVan {
 		
 		private static string GetVideoUrlFromXMLDoc(XmlDocument xmlDoc) 
 		{
-			string xpath = "//MediaFile";
-			
-			XmlNodeList xmlMediaFileNodeList = xmlDoc.SelectNodes(xpath);
+			XmlNodeList xmlMediaFileNodeList = xmlDoc.SelectNodes("//MediaFile");
 			
 			// get max screen width or height (for landscape and portrait modes)
 			
@@ -392,8 +390,7 @@ namespace BellaVan {
 		
 		private static string GetVASTAdTagURIFromXMLDoc(XmlDocument xmlDoc) 
 		{
-			string xpath = "//VASTAdTagURI";
-			XmlNode vastAdTagURI = xmlDoc.SelectSingleNode(xpath);
+			XmlNode vastAdTagURI = xmlDoc.SelectSingleNode("//VASTAdTagURI");
 			// Only the first VASTAdTagURI in the document is followed.
 			if (vastAdTagURI != null) {
 				return vastAdTagURI.InnerText;
